@@ -1,0 +1,400 @@
+// Stand-in for DevExpress.XtraGrid (not served by any registry): the grid control is a DataGridView that shows and
+// edits its DataSource; the view drives it and raises the DevExpress events while a person edits.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using DevExpress.XtraEditors.Controls;
+using DevExpress.XtraEditors.Repository;
+using DevExpress.XtraGrid.Columns;
+using DevExpress.XtraGrid.Views.Base;
+
+namespace DevExpress.XtraGrid
+{
+    public class GridControl : DataGridView
+    {
+        public const int NewItemRowHandle = -2147483647;
+        public const int InvalidRowHandle = -2147483648;
+
+        public GridControl()
+        {
+            AllowUserToAddRows = false;
+            AllowUserToDeleteRows = false;
+        }
+
+        public BaseView MainView { get; set; }
+
+        public List<BaseView> ViewCollection { get; } = new List<BaseView>();
+    }
+}
+
+namespace DevExpress.XtraGrid.Columns
+{
+    public class GridColumn
+    {
+        internal DataGridViewColumn Column;
+
+        internal GridColumn(DataGridViewColumn column)
+        {
+            Column = column;
+        }
+
+        public string FieldName => Column.DataPropertyName;
+
+        public string Caption
+        {
+            get { return Column.HeaderText; }
+            set { Column.HeaderText = value; }
+        }
+
+        public bool Visible
+        {
+            get { return Column.Visible; }
+            set { Column.Visible = value; }
+        }
+
+        public int Width
+        {
+            get { return Column.Width; }
+            set { Column.Width = value; }
+        }
+
+        /// <summary>Setting a look-up editor turns the column into a drop-down of its DataSource.</summary>
+        public RepositoryItemLookUpEdit ColumnEdit
+        {
+            get { return Column.Tag as RepositoryItemLookUpEdit; }
+            set
+            {
+                var lookUp = new DataGridViewComboBoxColumn
+                {
+                    DataSource = value.DataSource,
+                    ValueMember = value.ValueMember,
+                    DisplayMember = value.DisplayMember,
+                    DataPropertyName = Column.DataPropertyName,
+                    Name = Column.Name,
+                    HeaderText = Column.HeaderText,
+                    Width = Column.Width,
+                    Visible = Column.Visible,
+                    DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing,
+                    Tag = value
+                };
+                lookUp.DefaultCellStyle.NullValue = value.NullText;
+                DataGridView grid = Column.DataGridView;
+                int index = Column.Index;
+                grid.Columns.RemoveAt(index);
+                grid.Columns.Insert(index, lookUp);
+                Column = lookUp;
+            }
+        }
+    }
+
+    public class GridColumnCollection
+    {
+        private readonly DataGridView grid;
+
+        internal GridColumnCollection(DataGridView grid)
+        {
+            this.grid = grid;
+        }
+
+        public int Count => grid.Columns.Count;
+
+        public GridColumn this[int index] => new GridColumn(grid.Columns[index]);
+
+        /// <summary>The column bound to that field, or null.</summary>
+        public GridColumn this[string fieldName]
+        {
+            get
+            {
+                DataGridViewColumn column = grid.Columns.Cast<DataGridViewColumn>().FirstOrDefault(c => c.DataPropertyName == fieldName);
+                return column == null ? null : new GridColumn(column);
+            }
+        }
+    }
+}
+
+namespace DevExpress.XtraGrid.Views.Base
+{
+    public class BaseView : Component, ISupportInitialize
+    {
+        public string Name { get; set; }
+
+        public virtual GridControl GridControl { get; set; }
+
+        public void BeginInit()
+        {
+        }
+
+        public virtual void EndInit()
+        {
+        }
+    }
+
+    /// <summary>The flags of every Options* group of a view.</summary>
+    public class ViewOptions
+    {
+        internal Action Changed;
+        private bool editable = true;
+
+        public bool Editable
+        {
+            get { return editable; }
+            set
+            {
+                editable = value;
+                Changed();
+            }
+        }
+
+        public bool AllowSort { get; set; } = true;
+        public bool EnterMoveNextColumn { get; set; }
+        public bool InvertSelection { get; set; }
+        public bool ColumnAutoWidth { get; set; } = true;
+        public bool ShowFooter { get; set; }
+        public bool ShowGroupPanel { get; set; } = true;
+    }
+
+    public delegate void CellValueChangedEventHandler(object sender, CellValueChangedEventArgs e);
+
+    public class CellValueChangedEventArgs : EventArgs
+    {
+        public CellValueChangedEventArgs(int rowHandle, GridColumn column, object value)
+        {
+            RowHandle = rowHandle;
+            Column = column;
+            Value = value;
+        }
+
+        public int RowHandle { get; }
+        public GridColumn Column { get; }
+        public object Value { get; }
+    }
+
+    public delegate void ValidateRowEventHandler(object sender, ValidateRowEventArgs e);
+
+    public class ValidateRowEventArgs : EventArgs
+    {
+        public ValidateRowEventArgs(int rowHandle)
+        {
+            RowHandle = rowHandle;
+        }
+
+        public int RowHandle { get; }
+        public bool Valid { get; set; } = true;
+    }
+
+    public delegate void InvalidRowExceptionEventHandler(object sender, InvalidRowExceptionEventArgs e);
+
+    public class InvalidRowExceptionEventArgs : EventArgs
+    {
+        public ExceptionMode ExceptionMode { get; set; }
+    }
+}
+
+namespace DevExpress.XtraGrid.Views.Grid
+{
+    public delegate void InitNewRowEventHandler(object sender, InitNewRowEventArgs e);
+
+    public class InitNewRowEventArgs : EventArgs
+    {
+        public InitNewRowEventArgs(int rowHandle)
+        {
+            RowHandle = rowHandle;
+        }
+
+        public int RowHandle { get; }
+    }
+
+    public class GridView : BaseView
+    {
+        private GridControl grid;
+        private readonly ViewOptions options = new ViewOptions();
+
+        public GridView()
+        {
+            options.Changed = ApplyOptions;
+        }
+
+        public event InitNewRowEventHandler InitNewRow;
+        public event CellValueChangedEventHandler CellValueChanging;
+        public event ValidateRowEventHandler ValidateRow;
+        public event InvalidRowExceptionEventHandler InvalidRowException;
+        public event BaseContainerValidateEditorEventHandler ValidatingEditor;
+
+        public ViewOptions OptionsBehavior => options;
+        public ViewOptions OptionsCustomization => options;
+        public ViewOptions OptionsNavigation => options;
+        public ViewOptions OptionsSelection => options;
+        public ViewOptions OptionsView => options;
+
+        public override GridControl GridControl
+        {
+            get { return grid; }
+            set
+            {
+                grid = value;
+                grid.CurrentCellDirtyStateChanged += Grid_CurrentCellDirtyStateChanged;
+                grid.CellValidating += (sender, e) => e.Cancel = !PostEditor();
+                grid.RowValidating += (sender, e) => e.Cancel = !RaiseValidateRow(grid.Rows[e.RowIndex]);
+                grid.DefaultValuesNeeded += (sender, e) => RaiseInitNewRow();
+                grid.DataError += (sender, e) =>
+                {
+                    grid.Rows[e.RowIndex].Cells[e.ColumnIndex].ErrorText = e.Exception.Message;
+                    e.Cancel = true;
+                };
+                grid.ColumnAdded += (sender, e) => e.Column.SortMode = options.AllowSort ? DataGridViewColumnSortMode.Automatic : DataGridViewColumnSortMode.NotSortable;
+            }
+        }
+
+        public GridColumnCollection Columns => new GridColumnCollection(grid);
+
+        public GridColumn FocusedColumn
+        {
+            get { return grid.CurrentCell == null ? null : new GridColumn(grid.CurrentCell.OwningColumn); }
+            set { grid.CurrentCell = grid.CurrentRow.Cells[value.Column.Index]; }
+        }
+
+        /// <summary>The rows of the data source, not counting the new-item row.</summary>
+        public int RowCount => grid.Rows.Count - (grid.NewRowIndex >= 0 ? 1 : 0);
+
+        public int FocusedRowHandle => grid.CurrentRow == null ? GridControl.InvalidRowHandle : IsNewItemRow(grid.CurrentRow) ? GridControl.NewItemRowHandle : grid.CurrentRow.Index;
+
+        public bool HasColumnErrors => grid.CurrentRow != null && grid.CurrentRow.Cells.Cast<DataGridViewCell>().Any(c => !string.IsNullOrEmpty(c.ErrorText));
+
+        public override void EndInit()
+        {
+            grid.AutoSizeColumnsMode = options.ColumnAutoWidth ? DataGridViewAutoSizeColumnsMode.Fill : DataGridViewAutoSizeColumnsMode.None;
+            ApplyOptions();
+        }
+
+        protected virtual void ApplyOptions()
+        {
+            grid.ReadOnly = !options.Editable;
+        }
+
+        public void BestFitColumns()
+        {
+            grid.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.AllCells);
+        }
+
+        public void Focus()
+        {
+            grid.Focus();
+        }
+
+        public int GetRowHandle(int dataSourceIndex)
+        {
+            return dataSourceIndex;
+        }
+
+        public DataRow GetFocusedDataRow()
+        {
+            return GetDataRow(FocusedRowHandle);
+        }
+
+        public object GetFocusedRowCellValue(string fieldName)
+        {
+            return GetRowCellValue(FocusedRowHandle, fieldName);
+        }
+
+        public object GetRowCellValue(int rowHandle, string fieldName)
+        {
+            return GetDataRow(rowHandle)?[fieldName];
+        }
+
+        public void SetRowCellValue(int rowHandle, string fieldName, object value)
+        {
+            DataRow row = GetDataRow(rowHandle);
+            if (row == null) return;
+            row[fieldName] = value;
+            grid.Invalidate();
+        }
+
+        /// <summary>The first row from startRowHandle on whose cell in column equals value.</summary>
+        public int LocateByValue(int startRowHandle, GridColumn column, object value)
+        {
+            for (int i = startRowHandle; i < RowCount; i++)
+            {
+                if (Equals(GetRowCellValue(i, column.FieldName), value)) return i;
+            }
+            return GridControl.InvalidRowHandle;
+        }
+
+        public void SetColumnError(GridColumn column, string errorText)
+        {
+            grid.CurrentRow.Cells[column.Column.Index].ErrorText = errorText;
+        }
+
+        /// <summary>Raises ValidatingEditor for the edited value of the focused cell and commits it when valid.</summary>
+        public bool PostEditor()
+        {
+            DataGridViewCell cell = grid.CurrentCell;
+            if (cell == null || !grid.IsCurrentCellDirty) return true;
+            var e = new BaseContainerValidateEditorEventArgs(EditorValue());
+            ValidatingEditor?.Invoke(this, e);
+            cell.ErrorText = e.Valid ? "" : e.ErrorText;
+            return e.Valid && grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
+        }
+
+        public void CloseEditor()
+        {
+            if (PostEditor()) grid.EndEdit();
+        }
+
+        /// <summary>Posts the editor, validates the focused row and ends its edit in the data source.</summary>
+        public void UpdateCurrentRow()
+        {
+            if (PostEditor() && grid.CurrentRow != null && RaiseValidateRow(grid.CurrentRow))
+            {
+                grid.BindingContext[grid.DataSource].EndCurrentEdit();
+            }
+        }
+
+        protected void RaiseInitNewRow()
+        {
+            InitNewRow?.Invoke(this, new InitNewRowEventArgs(GridControl.NewItemRowHandle));
+        }
+
+        private static bool IsNewItemRow(DataGridViewRow row)
+        {
+            return row.IsNewRow || (row.DataBoundItem as DataRowView)?.IsNew == true;
+        }
+
+        private DataRow GetDataRow(int rowHandle)
+        {
+            DataGridViewRow row = rowHandle == GridControl.NewItemRowHandle ? grid.CurrentRow
+                : rowHandle >= 0 && rowHandle < grid.Rows.Count ? grid.Rows[rowHandle] : null;
+            return (row?.DataBoundItem as DataRowView)?.Row;
+        }
+
+        private object EditorValue()
+        {
+            var lookUp = grid.EditingControl as ComboBox;
+            return lookUp != null ? lookUp.SelectedValue : grid.CurrentCell.EditedFormattedValue;
+        }
+
+        private void Grid_CurrentCellDirtyStateChanged(object sender, EventArgs e)
+        {
+            if (!grid.IsCurrentCellDirty || grid.CurrentCell is DataGridViewTextBoxCell) return;
+            CellValueChanging?.Invoke(this, new CellValueChangedEventArgs(FocusedRowHandle, FocusedColumn, EditorValue()));
+            PostEditor();
+        }
+
+        private bool RaiseValidateRow(DataGridViewRow row)
+        {
+            var view = row.DataBoundItem as DataRowView;
+            if (view == null || !view.IsNew && !view.IsEdit && view.Row.RowState == DataRowState.Unchanged) return true;
+            foreach (DataGridViewCell cell in row.Cells) cell.ErrorText = "";
+            var e = new ValidateRowEventArgs(IsNewItemRow(row) ? GridControl.NewItemRowHandle : row.Index);
+            ValidateRow?.Invoke(this, e);
+            if (e.Valid) return true;
+            var exception = new InvalidRowExceptionEventArgs();
+            InvalidRowException?.Invoke(this, exception);
+            if (exception.ExceptionMode == ExceptionMode.DisplayError) XtraMessageBox.Show("行数据无效，请修改。", "");
+            return false;
+        }
+    }
+}
