@@ -28,6 +28,19 @@ namespace DevExpress.XtraGrid
         public BaseView MainView { get; set; }
 
         public List<BaseView> ViewCollection { get; } = new List<BaseView>();
+
+        /// <summary>Leaving a row first ends the cell's edit and raises RowValidating, which may keep the row.</summary>
+        protected override bool SetCurrentCellAddressCore(int columnIndex, int rowIndex, bool setAnchorCellAddress, bool validateCurrentCell, bool throughMouseClick)
+        {
+            if (CurrentCell != null && rowIndex != CurrentCell.RowIndex)
+            {
+                if (IsCurrentCellInEditMode && !EndEdit()) return false;
+                var e = new DataGridViewCellCancelEventArgs(CurrentCell.ColumnIndex, CurrentCell.RowIndex);
+                OnRowValidating(e);
+                if (e.Cancel) return false;
+            }
+            return base.SetCurrentCellAddressCore(columnIndex, rowIndex, setAnchorCellAddress, validateCurrentCell, throughMouseClick);
+        }
     }
 }
 
@@ -211,6 +224,8 @@ namespace DevExpress.XtraGrid.Views.Grid
     public class GridView : BaseView
     {
         private GridControl grid;
+        private bool posting;
+        private DataRow newRow;
         private readonly ViewOptions options = new ViewOptions();
 
         public GridView()
@@ -236,10 +251,19 @@ namespace DevExpress.XtraGrid.Views.Grid
             set
             {
                 grid = value;
-                grid.CurrentCellDirtyStateChanged += Grid_CurrentCellDirtyStateChanged;
+                grid.CellContentClick += (sender, e) =>
+                {
+                    if (grid.CurrentCell is DataGridViewCheckBoxCell) OnEditorChanged();
+                };
+                grid.EditingControlShowing += (sender, e) =>
+                {
+                    var lookUp = e.Control as ComboBox;
+                    if (lookUp == null) return;
+                    lookUp.SelectedIndexChanged -= LookUp_SelectedIndexChanged;
+                    lookUp.SelectedIndexChanged += LookUp_SelectedIndexChanged;
+                };
                 grid.CellValidating += (sender, e) => e.Cancel = !PostEditor();
                 grid.RowValidating += (sender, e) => e.Cancel = !RaiseValidateRow(grid.Rows[e.RowIndex]);
-                grid.DefaultValuesNeeded += (sender, e) => RaiseInitNewRow();
                 grid.DataError += (sender, e) =>
                 {
                     grid.Rows[e.RowIndex].Cells[e.ColumnIndex].ErrorText = e.Exception.Message;
@@ -257,8 +281,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             set { grid.CurrentCell = grid.CurrentRow.Cells[value.Column.Index]; }
         }
 
-        /// <summary>The rows of the data source, not counting the new-item row.</summary>
-        public int RowCount => grid.Rows.Count - (grid.NewRowIndex >= 0 ? 1 : 0);
+        public int RowCount => grid.Rows.Count;
 
         public int FocusedRowHandle => grid.CurrentRow == null ? GridControl.InvalidRowHandle : IsNewItemRow(grid.CurrentRow) ? GridControl.NewItemRowHandle : grid.CurrentRow.Index;
 
@@ -328,15 +351,22 @@ namespace DevExpress.XtraGrid.Views.Grid
             grid.CurrentRow.Cells[column.Column.Index].ErrorText = errorText;
         }
 
-        /// <summary>Raises ValidatingEditor for the edited value of the focused cell and commits it when valid.</summary>
+        /// <summary>Raises ValidatingEditor for the changed value of the focused cell's editor and commits it when valid.</summary>
         public bool PostEditor()
         {
-            DataGridViewCell cell = grid.CurrentCell;
-            if (cell == null || !grid.IsCurrentCellDirty) return true;
-            var e = new BaseContainerValidateEditorEventArgs(EditorValue());
-            ValidatingEditor?.Invoke(this, e);
-            cell.ErrorText = e.Valid ? "" : e.ErrorText;
-            return e.Valid && grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
+            if (posting || !EditorChanged()) return true;
+            posting = true;
+            try
+            {
+                var e = new BaseContainerValidateEditorEventArgs(EditorValue());
+                ValidatingEditor?.Invoke(this, e);
+                grid.CurrentCell.ErrorText = e.Valid ? "" : e.ErrorText;
+                return e.Valid && grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
+            }
+            finally
+            {
+                posting = false;
+            }
         }
 
         public void CloseEditor()
@@ -353,21 +383,25 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
         }
 
-        protected void RaiseInitNewRow()
+        /// <summary>Adds a row to the DataTable shown, focuses it and raises InitNewRow; it is the new-item row until it is left.</summary>
+        public void AddNewRow()
         {
+            var table = (DataTable)grid.DataSource;
+            newRow = table.NewRow();
+            table.Rows.Add(newRow);
+            grid.CurrentCell = grid.Rows[grid.Rows.Count - 1].Cells[grid.Columns.Cast<DataGridViewColumn>().First(c => c.Visible).Index];
             InitNewRow?.Invoke(this, new InitNewRowEventArgs(GridControl.NewItemRowHandle));
         }
 
-        private static bool IsNewItemRow(DataGridViewRow row)
+        private bool IsNewItemRow(DataGridViewRow row)
         {
-            return row.IsNewRow || (row.DataBoundItem as DataRowView)?.IsNew == true;
+            return newRow != null && (row.DataBoundItem as DataRowView)?.Row == newRow;
         }
 
         private DataRow GetDataRow(int rowHandle)
         {
-            DataGridViewRow row = rowHandle == GridControl.NewItemRowHandle ? grid.CurrentRow
-                : rowHandle >= 0 && rowHandle < grid.Rows.Count ? grid.Rows[rowHandle] : null;
-            return (row?.DataBoundItem as DataRowView)?.Row;
+            if (rowHandle == GridControl.NewItemRowHandle) return newRow;
+            return rowHandle >= 0 && rowHandle < grid.Rows.Count ? (grid.Rows[rowHandle].DataBoundItem as DataRowView)?.Row : null;
         }
 
         private object EditorValue()
@@ -376,21 +410,38 @@ namespace DevExpress.XtraGrid.Views.Grid
             return lookUp != null ? lookUp.SelectedValue : grid.CurrentCell.EditedFormattedValue;
         }
 
-        private void Grid_CurrentCellDirtyStateChanged(object sender, EventArgs e)
+        private bool EditorChanged()
         {
-            if (!grid.IsCurrentCellDirty || grid.CurrentCell is DataGridViewTextBoxCell) return;
+            DataGridViewCell cell = grid.CurrentCell;
+            return cell != null && grid.IsCurrentCellInEditMode && !Equals(cell.EditedFormattedValue, cell.FormattedValue);
+        }
+
+        /// <summary>A check box or look-up changed: CellValueChanging before the value reaches the row, then it is posted.</summary>
+        private void OnEditorChanged()
+        {
+            if (!EditorChanged()) return;
             CellValueChanging?.Invoke(this, new CellValueChangedEventArgs(FocusedRowHandle, FocusedColumn, EditorValue()));
             PostEditor();
+        }
+
+        private void LookUp_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            OnEditorChanged();
         }
 
         private bool RaiseValidateRow(DataGridViewRow row)
         {
             var view = row.DataBoundItem as DataRowView;
-            if (view == null || !view.IsNew && !view.IsEdit && view.Row.RowState == DataRowState.Unchanged) return true;
+            if (!options.Editable || view == null || view.Row.RowState == DataRowState.Deleted || !view.IsEdit && view.Row.RowState == DataRowState.Unchanged) return true;
             foreach (DataGridViewCell cell in row.Cells) cell.ErrorText = "";
             var e = new ValidateRowEventArgs(IsNewItemRow(row) ? GridControl.NewItemRowHandle : row.Index);
             ValidateRow?.Invoke(this, e);
-            if (e.Valid) return true;
+            if (e.Valid)
+            {
+                if (IsNewItemRow(row)) newRow = null;
+                view.EndEdit();
+                return true;
+            }
             var exception = new InvalidRowExceptionEventArgs();
             InvalidRowException?.Invoke(this, exception);
             if (exception.ExceptionMode == ExceptionMode.DisplayError) XtraMessageBox.Show("行数据无效，请修改。", "");

@@ -121,7 +121,7 @@ namespace Torvoza.Controls
     }
 
     /// <summary>
-    /// 可编辑时显示新增行；按 Delete 删除当前行（确认、BeforeDeleteRow 同意后）
+    /// 可编辑时在最后一行按↓新增一行；按 Delete 删除当前行（确认、BeforeDeleteRow 同意后）
     /// </summary>
     public class DevGridView : GridView
     {
@@ -147,7 +147,6 @@ namespace Torvoza.Controls
         protected override void ApplyOptions()
         {
             base.ApplyOptions();
-            GridControl.AllowUserToAddRows = AllowAddRow && OptionsBehavior.Editable;
             GridControl.DefaultCellStyle.BackColor = AllowSetEditColumnColor && OptionsBehavior.Editable ? Color.LightYellow : SystemColors.Window;
         }
 
@@ -156,14 +155,19 @@ namespace Torvoza.Controls
         /// </summary>
         public void NewRow()
         {
-            GridControl.BindingContext[GridControl.DataSource].AddNew();
-            RaiseInitNewRow();
+            AddNewRow();
         }
 
         private void Grid_KeyDown(object sender, KeyEventArgs e)
         {
             DataGridViewRow row = GridControl.CurrentRow;
-            if (e.KeyCode != Keys.Delete || !AllowDeleteRow || !OptionsBehavior.Editable || row == null || row.IsNewRow) return;
+            if (!OptionsBehavior.Editable || row == null) return;
+            if (e.KeyCode == Keys.Down && AllowAddRow && row.Index == RowCount - 1)
+            {
+                e.Handled = true;
+                NewRow();
+            }
+            if (e.KeyCode != Keys.Delete || !AllowDeleteRow) return;
             e.Handled = true;
             if (ShowDeleteMessage && XtraMessageBox.Show("确定要删除当前行吗？", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
             if (BeforeDeleteRow == null || BeforeDeleteRow(FocusedRowHandle)) ((DataRowView)row.DataBoundItem).Delete();

@@ -9,9 +9,15 @@ namespace Torvoza.Vip.Agent
     /// </summary>
     public static class RetailPayment
     {
+        /// <summary>
+        /// 全部付款方式（按序号），带字段长度；不设主键，新增行在保存前可以没有编号
+        /// </summary>
         public static DataTable SelectAll()
         {
-            return DbHelper.Query("RetailPayment", "SELECT * FROM \"RetailPayment\" ORDER BY \"SortID\"").Tables[0];
+            DataTable table = DbHelper.Query("RetailPayment", "SELECT * FROM \"RetailPayment\" ORDER BY \"SortID\"").Tables[0];
+            table.PrimaryKey = null;
+            table.Columns["PaymentID"].AllowDBNull = true;
+            return table;
         }
 
         /// <summary>
