@@ -83,6 +83,7 @@ namespace DevExpress.XtraGrid.Columns
             {
                 var lookUp = new DataGridViewComboBoxColumn
                 {
+                    CellTemplate = new LookUpCell(),
                     DataSource = value.DataSource,
                     ValueMember = value.ValueMember,
                     DisplayMember = value.DisplayMember,
@@ -101,6 +102,28 @@ namespace DevExpress.XtraGrid.Columns
                 grid.Columns.Insert(index, lookUp);
                 Column = lookUp;
             }
+        }
+    }
+
+    /// <summary>A drop-down cell that shows the display text of its value and parses the text back to the value.</summary>
+    internal class LookUpCell : DataGridViewComboBoxCell
+    {
+        protected override object GetFormattedValue(object value, int rowIndex, ref DataGridViewCellStyle cellStyle, TypeConverter valueTypeConverter, TypeConverter formattedValueTypeConverter, DataGridViewDataErrorContexts context)
+        {
+            return Map(value, false) ?? "";
+        }
+
+        public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle, TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
+        {
+            return Map(formattedValue, true) ?? DBNull.Value;
+        }
+
+        private object Map(object value, bool fromText)
+        {
+            var column = (DataGridViewComboBoxColumn)OwningColumn;
+            string from = fromText ? column.DisplayMember : column.ValueMember;
+            string to = fromText ? column.ValueMember : column.DisplayMember;
+            return ((DataTable)column.DataSource).AsEnumerable().Where(r => Equals(r[from], value)).Select(r => r[to]).FirstOrDefault();
         }
     }
 
@@ -361,7 +384,11 @@ namespace DevExpress.XtraGrid.Views.Grid
                 var e = new BaseContainerValidateEditorEventArgs(EditorValue());
                 ValidatingEditor?.Invoke(this, e);
                 grid.CurrentCell.ErrorText = e.Valid ? "" : e.ErrorText;
-                return e.Valid && grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
+                // the row takes the value as a proposed one until it is validated and left
+                (grid.CurrentRow.DataBoundItem as DataRowView)?.BeginEdit();
+                if (!e.Valid || grid.CurrentCell is DataGridViewTextBoxCell) return e.Valid && grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
+                grid.CurrentCell.Value = e.Value ?? DBNull.Value;
+                return true;
             }
             finally
             {
@@ -374,13 +401,10 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (PostEditor()) grid.EndEdit();
         }
 
-        /// <summary>Posts the editor, validates the focused row and ends its edit in the data source.</summary>
+        /// <summary>Validates the focused row's posted values and ends its edit; an open editor keeps its value.</summary>
         public void UpdateCurrentRow()
         {
-            if (PostEditor() && grid.CurrentRow != null && RaiseValidateRow(grid.CurrentRow))
-            {
-                grid.BindingContext[grid.DataSource].EndCurrentEdit();
-            }
+            if (grid.CurrentRow != null) RaiseValidateRow(grid.CurrentRow);
         }
 
         /// <summary>Adds a row to the DataTable shown, focuses it and raises InitNewRow; it is the new-item row until it is left.</summary>
