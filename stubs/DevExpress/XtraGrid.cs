@@ -384,9 +384,10 @@ namespace DevExpress.XtraGrid.Views.Grid
                 var e = new BaseContainerValidateEditorEventArgs(EditorValue());
                 ValidatingEditor?.Invoke(this, e);
                 grid.CurrentCell.ErrorText = e.Valid ? "" : e.ErrorText;
+                if (!e.Valid) return false;
                 // the row takes the value as a proposed one until it is validated and left
                 (grid.CurrentRow.DataBoundItem as DataRowView)?.BeginEdit();
-                if (!e.Valid || grid.CurrentCell is DataGridViewTextBoxCell) return e.Valid && grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
+                if (grid.CurrentCell is DataGridViewTextBoxCell) return grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
                 grid.CurrentCell.Value = e.Value ?? DBNull.Value;
                 return true;
             }
