@@ -172,6 +172,9 @@ namespace Torvoza.Tests
             Click(1, "IsIntegral");
             Click(1, "IsAddValue");
             Assert.Equal(new object[] { false, true, false }, new[] { "IsTokenCoil", "IsAddValue", "IsIntegral" }.Select(f => Table.Rows[1][f]));
+            Click(0, "SetDefault");
+            Click(1, "SetDefault");
+            Assert.Equal(new object[] { true, false, false }, Column("SetDefault"));
 
             _Grid.CurrentCell = Cell(2, "PaymentPlatformID");
             _Grid.BeginEdit(true);

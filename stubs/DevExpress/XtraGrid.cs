@@ -397,9 +397,12 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
         }
 
-        public void CloseEditor()
+        /// <summary>Closes the focused cell's editor and drops its changed value.</summary>
+        public void HideEditor()
         {
-            if (PostEditor()) grid.EndEdit();
+            (grid.CurrentCell as IDataGridViewEditingCell).EditingCellFormattedValue = grid.CurrentCell.FormattedValue;
+            grid.CancelEdit();
+            grid.EndEdit();
         }
 
         /// <summary>Validates the focused row's posted values and ends its edit; an open editor keeps its value.</summary>

@@ -462,7 +462,7 @@ namespace Torvoza.Base
                      (!string.IsNullOrEmpty(ConvertService.ConvertToString(focuesRow["PaymentPlatformID"]).Trim()) && ConvertService.ConvertToString(focuesRow["PaymentPlatformID"]) != "0") ||
                      (ConvertService.ConvertToBool(focuesRow["BankCard"]))))
                 {
-                    gvPayment.CloseEditor();
+                    gvPayment.HideEditor();
                     return;
                 }
             }
