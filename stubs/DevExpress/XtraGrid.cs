@@ -400,7 +400,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         /// <summary>Closes the focused cell's editor and drops its changed value.</summary>
         public void HideEditor()
         {
-            (grid.CurrentCell as IDataGridViewEditingCell).EditingCellFormattedValue = grid.CurrentCell.FormattedValue;
+            ((IDataGridViewEditingCell)grid.CurrentCell).EditingCellFormattedValue = grid.CurrentCell.FormattedValue;
             grid.CancelEdit();
             grid.EndEdit();
         }
