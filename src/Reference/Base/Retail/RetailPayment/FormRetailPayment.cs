@@ -149,8 +149,8 @@ namespace Torvoza.Base
                 #endregion
 
                 #region 抖音券计收入
-                bool dyquanjsy1 = tab.Select().Any(p => p["PaymentPlatformID"].ToString() == "316" && (!ConvertService.ConvertToBool(p["IsTokenCoil"]) || ConvertService.ConvertToBool(p["NotInCome"])));
-                if (dyquanjsy1)
+                bool invalidDouyinIncome = tab.Select().Any(p => p["PaymentPlatformID"].ToString() == "316" && (!ConvertService.ConvertToBool(p["IsTokenCoil"]) || ConvertService.ConvertToBool(p["NotInCome"])));
+                if (invalidDouyinIncome)
                 {
                     Eip.BusinessCommon.ShowMessage("“抖音券计收入”付款方式必须勾选“代用券”，不允许勾选“不计收入”", "提示");
                     return false;
@@ -158,8 +158,8 @@ namespace Torvoza.Base
                 #endregion
 
                 #region 抖音券不计收入
-                bool dyquanbjsy2 = tab.Select().Any(p => p["PaymentPlatformID"].ToString() == "317" && (!ConvertService.ConvertToBool(p["IsTokenCoil"]) || !ConvertService.ConvertToBool(p["NotInCome"])));
-                if (dyquanbjsy2)
+                bool invalidDouyinNoIncome = tab.Select().Any(p => p["PaymentPlatformID"].ToString() == "317" && (!ConvertService.ConvertToBool(p["IsTokenCoil"]) || !ConvertService.ConvertToBool(p["NotInCome"])));
+                if (invalidDouyinNoIncome)
                 {
                     Eip.BusinessCommon.ShowMessage("“抖音券不计收入”付款方式必须勾选“代用券、不计收入”", "提示");
                     return false;
@@ -167,8 +167,8 @@ namespace Torvoza.Base
                 #endregion
 
                 #region 品牌代用券
-                bool dyquanbjsy3 = tab.Select().Any(p => p["PaymentPlatformID"].ToString() == "107" && !ConvertService.ConvertToBool(p["IsTokenCoil"]));
-                if (dyquanbjsy3)
+                bool invalidBrandCoupon = tab.Select().Any(p => p["PaymentPlatformID"].ToString() == "107" && !ConvertService.ConvertToBool(p["IsTokenCoil"]));
+                if (invalidBrandCoupon)
                 {
                     Eip.BusinessCommon.ShowMessage("“Fabrikam代用券”付款方式必须勾选“代用券”", "提示");
                     return false;
