@@ -454,13 +454,13 @@ namespace Torvoza.Base
             #region 默认
             if (field == "SetDefault" || field == "ReturnChange")
             {
-                var focuesRow = gvPayment.GetFocusedDataRow();
-                if (focuesRow != null &&
-                    (ConvertService.ConvertToBool(focuesRow["IsTokenCoil"]) ||
-                     ConvertService.ConvertToBool(focuesRow["IsAddValue"]) ||
-                     ConvertService.ConvertToBool(focuesRow["IsIntegral"]) ||
-                     (!string.IsNullOrEmpty(ConvertService.ConvertToString(focuesRow["PaymentPlatformID"]).Trim()) && ConvertService.ConvertToString(focuesRow["PaymentPlatformID"]) != "0") ||
-                     (ConvertService.ConvertToBool(focuesRow["BankCard"]))))
+                var focusedRow = gvPayment.GetFocusedDataRow();
+                if (focusedRow != null &&
+                    (ConvertService.ConvertToBool(focusedRow["IsTokenCoil"]) ||
+                     ConvertService.ConvertToBool(focusedRow["IsAddValue"]) ||
+                     ConvertService.ConvertToBool(focusedRow["IsIntegral"]) ||
+                     (!string.IsNullOrEmpty(ConvertService.ConvertToString(focusedRow["PaymentPlatformID"]).Trim()) && ConvertService.ConvertToString(focusedRow["PaymentPlatformID"]) != "0") ||
+                     (ConvertService.ConvertToBool(focusedRow["BankCard"]))))
                 {
                     gvPayment.HideEditor();
                     return;
