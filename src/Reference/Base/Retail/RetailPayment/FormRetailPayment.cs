@@ -55,7 +55,7 @@ namespace Torvoza.Base
                                                         ToolbarItems.Close}, new[] { ToolbarItems.Save, ToolbarItems.Close });
             _BarManager.GetBarItem(ToolbarItems.Save).ItemClick   += ToolbarSave_Click;
             _BarManager.GetBarItem(ToolbarItems.Cancel).ItemClick += ToolbarCancel_Click;
-            _BarManager.GetBarItem(ToolbarItems.Edit).ItemClick += ToolbarNew_Click;
+            _BarManager.GetBarItem(ToolbarItems.Edit).ItemClick += ToolbarEdit_Click;
             _BarManager.GetBarItem(ToolbarItems.Edit).Caption = LanguageManager.GetLanguage("", "Eidt", "编辑(&E)");
             _BarManager.SetBarItemAccessRight(ToolbarItems.Edit, AccessRightManager.IsHaveRight("RetailPayment", "Modify"));
         }
@@ -179,7 +179,7 @@ namespace Torvoza.Base
             return true;
         }
 
-        private void ToolbarNew_Click(object sender, ItemClickEventArgs e)
+        private void ToolbarEdit_Click(object sender, ItemClickEventArgs e)
         {
             CurrentEditStatus = EditStatus.Edit;
 
