@@ -399,7 +399,6 @@ namespace Torvoza.Base
                 var flag = ConvertService.ConvertToBool(e.Value);
                 if (flag)
                 {
-                    DataTable tab = ((DataTable)dgvPayment.DataSource);
                     int index = gvPayment.LocateByValue(0, gvPayment.Columns["IsSubscriptionCF"], true);
                     if (index >= 0)
                     {
